@@ -18,8 +18,8 @@ using Ixdalia.Web.Configuration;
         internal sealed override string Resolve(RuleContext context) {
             string value = context.GetServerVariable(EncodeMode, serverName);
             // Traces only when both the page trace and the rule context's trace flag are on.
-            if (context.HttpContext.Trace.IsEnabled && context.TraceEnabled) {
-                context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (server:{0}) = \"{1}\"", serverName, value));
+            if (context.Context.Trace.IsEnabled && context.Exceptions) {
+                context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (server:{0}) = \"{1}\"", serverName, value));
             }
             return value;
         }
@@ -34,8 +34,8 @@ using Ixdalia.Web.Configuration;
 
         internal sealed override string Resolve(RuleContext context) {
             string value = context.GetHeader(EncodeMode, headerName); 
-            if (context.HttpContext.Trace.IsEnabled && context.TraceEnabled) {
-                context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (header:{0}) = \"{1}\"", headerName, value));
+            if (context.Context.Trace.IsEnabled && context.Exceptions) {
+                context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (header:{0}) = \"{1}\"", headerName, value));
             }
             return value;
         }
@@ -49,8 +49,8 @@ using Ixdalia.Web.Configuration;
 
         internal sealed override string Resolve(RuleContext context) {
             string value = context.GetAppSetting(EncodeMode, settingName);
-            if (context.HttpContext.Trace.IsEnabled && context.TraceEnabled) {
-                context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (setting:{0}) = \"{1}\"", settingName, value));
+            if (context.Context.Trace.IsEnabled && context.Exceptions) {
+                context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (setting:{0}) = \"{1}\"", settingName, value));
             }
             return value;
         }
@@ -73,9 +73,9 @@ using Ixdalia.Web.Configuration;
 
         internal sealed override string Resolve(RuleContext context) {
             string value = context.GetParameter(EncodeMode, variableName);
-            if (context.HttpContext.Trace.IsEnabled) {
-                if (context.TraceEnabled && variableName.Length > 0)
-                    context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (variable:{0}) = \"{1}\"", variableName, value));
+            if (context.Context.Trace.IsEnabled) {
+                if (context.Exceptions && variableName.Length > 0)
+                    context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (variable:{0}) = \"{1}\"", variableName, value));
             }
             return value;
         }
@@ -115,8 +115,8 @@ using Ixdalia.Web.Configuration;
 
 		internal sealed override string Resolve(RuleContext context) {
 			string result = context.InvokeFunction(EncodeMode, functionName, functionType, parameters, throwError);
-			if (context.HttpContext.Trace.IsEnabled && context.TraceEnabled) {
-				context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (function:{0}) = {1}", functionName, result));
+			if (context.Context.Trace.IsEnabled && context.Exceptions) {
+				context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (function:{0}) = {1}", functionName, result));
 			}
 			return result;
 		}
@@ -145,8 +145,8 @@ using Ixdalia.Web.Configuration;
 			// The connection, query and type are each resolved per request before the lookup, so
 			// variable-based forms follow the current settings.
 			string result = context.QueryDatabase(EncodeMode, connectionRule.Resolve(context), queryRule.Resolve(context), typeRule.Resolve(context), parameters, throwError, cacheTimeSpan, cachePriority);
-			if (context.HttpContext.Trace.IsEnabled && context.TraceEnabled) {
-				context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (sql:{0}) = {1}", System.Text.RegularExpressions.Regex.Replace(typeRule.Resolve(context), @"\s+", " "), result));
+			if (context.Context.Trace.IsEnabled && context.Exceptions) {
+				context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (sql:{0}) = {1}", System.Text.RegularExpressions.Regex.Replace(typeRule.Resolve(context), @"\s+", " "), result));
 			}
 			return result;
 		}
@@ -202,8 +202,8 @@ using Ixdalia.Web.Configuration;
 					lookupValue = stringBuilder.ToString();
 					break;
 			}
-			if (context.HttpContext.Trace.IsEnabled && context.TraceEnabled)
-				context.HttpContext.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("set (parameter:{0}) = \"{1}\"", parameterName, lookupValue));
+			if (context.Context.Trace.IsEnabled && context.Exceptions)
+				context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("set (parameter:{0}) = \"{1}\"", parameterName, lookupValue));
 			return lookupValue;
 		}
 

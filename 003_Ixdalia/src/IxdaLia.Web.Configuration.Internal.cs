@@ -532,7 +532,7 @@ using Ixdalia.Web.Configuration;
 			{
 				values[i] = dbparameters[i].Resolve(this);
 
-				cachekey += string.Format("\n{0:X8} {1:X8}", dbparameters[i].Name.GetHashCode(), values[i].GetHashCode());
+				cachekey += string.Format("\n{0:X8} {1:X8}", dbparameters[i].ParameterName.GetHashCode(), values[i].GetHashCode());
 			}
 
 			//
@@ -574,7 +574,7 @@ using Ixdalia.Web.Configuration;
 					{
 						IDbDataParameter param = comm.CreateParameter();
 
-						param.ParameterName = dbparameters[i].Name;
+						param.ParameterName = dbparameters[i].ParameterName;
 						param.DbType = dbparameters[i].DataType;
 
 						if (dbparameters[i].Size > 0)

@@ -308,7 +308,7 @@ using Ixdalia.Web.Configuration;
 			this.EncodeMode = encode;
 		}
 
-		public abstract string Resolve(RuleContext dictionary);
+		internal abstract string Resolve(RuleContext dictionary);
 
 		public EncodeType DataType
 		{
@@ -330,7 +330,7 @@ using Ixdalia.Web.Configuration;
 			this.CaptureName	= variable;
 		}
 
-		public sealed override string Resolve(RuleContext dictionary)
+		internal sealed override string Resolve(RuleContext dictionary)
 		{
 			string result = dictionary.GetCapturedValue(EncodeMode, CaptureName);
 
@@ -360,7 +360,7 @@ using Ixdalia.Web.Configuration;
 			this.ContextKey	= variable;
 		}
 
-		public sealed override string Resolve(RuleContext dictionary)
+		internal sealed override string Resolve(RuleContext dictionary)
 		{
 			// The path must already be registered with the property compiler, otherwise the value
 			// is empty.

@@ -398,7 +398,7 @@ namespace Ixdalia.Web.Configuration {
 			}
 
 			switch (ruleType) {
-				case RuleType.Enter:
+				case RuleType.Unset:
 					keyString = GetOptionalAttribute(parentNode, "key");
 					// "key" wins over "name"; "name" is required only when "key" is absent, so
 					// giving both leaves "name" as an unknown attribute and fails.
