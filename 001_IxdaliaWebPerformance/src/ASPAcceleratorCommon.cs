@@ -5,7 +5,7 @@ using System.Web;
 
 
 
-using Ixdalia.ASPConfiguration;
+using Ixdalia.Web.Configuration;
 
 namespace Ixdalia.Web.Performance
 {
