@@ -232,6 +232,7 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
         this.cmdGo.Size = new System.Drawing.Size(80, 25);
         this.cmdGo.TabIndex = 2;
         this.cmdGo.Text = "&Analyze";
+        this.cmdGo.Enabled = false;
         this.cmdGo.Click += new System.EventHandler(this.cmdGo_Click);
         // 
         // sizeAnalysis1
@@ -735,7 +736,7 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
         Application.DoEvents();
 
         Uri uri = new Uri(sUrl);
-        HttpWebRequest Request = (HttpWebRequest)WebRequest.CreateDefault(uri);
+        HttpWebRequest Request = (HttpWebRequest)System.Net.WebRequest.CreateDefault(uri);
         Request.KeepAlive=true;
         Request.Pipelined=true;
         Request.AllowAutoRedirect=true;
@@ -818,12 +819,12 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
             Application.DoEvents();
 
             // Analysis streams
-            ICompressionMeter rawBytes = new CompressionMeterStream(new NullStream(), Level.Low);
+            ICompressionMeter rawBytes = new CompressionMeterStream(new NullStream(), Level.low);
             // Each meter writes to a NullStream, so the compressed bytes are discarded and only
             // the resulting Size is kept. All three get the same decoded bytes, at Low, Normal and
             // High.
-            ICompressionMeter chopBytes = new CompressionMeterStream(new NullStream(), Level.Normal);
-            ICompressionMeter outBytes = new CompressionMeterStream(new NullStream(), Level.High);
+            ICompressionMeter chopBytes = new CompressionMeterStream(new NullStream(), Level.normal);
+            ICompressionMeter outBytes = new CompressionMeterStream(new NullStream(), Level.high);
             
             // One buffer size serves both the BufferedStream and each Read call below.
             byte [] buffer = new byte[4092];

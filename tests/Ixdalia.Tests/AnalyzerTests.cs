@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+public class AnalyzerTests
+{
+	static T Field<T>(object form, string name)
+	{
+		return (T)typeof(AnalyzerForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+	}
+
+	[Fact]
+	public void AnalyzeRequestsTheAddressAndFillsTheResults()
+	{
+		using (var server = new TestServer())
+		using (var form = new AnalyzerForm())
+		{
+			var address = Field<ComboBox>(form, "cboUrl");
+			var analyze = Field<Button>(form, "cmdGo");
+			Assert.False(analyze.Enabled);
+			address.Text = "ftp://127.0.0.1/";
+			Assert.False(analyze.Enabled);
+			address.Text = server.Url + "gzip";
+			Assert.True(analyze.Enabled);
+
+			typeof(AnalyzerForm).GetMethod("cmdGo_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { analyze, EventArgs.Empty });
+
+			Assert.Equal("gzip, deflate", server.LastHeaders["Accept-Encoding"]);
+			Assert.Equal("OK", Field<Label>(form, "lblStatus").Text);
+			Assert.Equal("gzip compressed", Field<Label>(form, "lblStatus2").Text);
+			Assert.Equal(TestServer.Body, Field<RichTextBox>(form, "txtContent").Text);
+			Assert.Contains(Field<ListView>(form, "lstHeaders").Items.Cast<ListViewItem>(), item => item.Text == "Content-Encoding" && item.SubItems[1].Text == "gzip");
+
+			var sizes = Field<SizeChart>(form, "sizeAnalysis1");
+			Assert.Equal(TestServer.Body.Length, sizes.BaseSize);
+			Assert.InRange(sizes.LowSize, 1, sizes.BaseSize - 1);
+			Assert.InRange(sizes.HighSize, 1, sizes.LowSize);
+			var speeds = Field<SpeedChart>(form, "speedAnalysis1");
+			Assert.Equal(sizes.BaseSize, speeds.BeforeSpeed);
+			Assert.Equal(sizes.HighSize, speeds.AfterSpeed);
+		}
+	}
+}
