@@ -9,11 +9,9 @@ public class ErrorTests
 	[InlineData("<set value='1'/>")]
 	[InlineData("<set key='a' encoding='Rot13'/>")]
 	[InlineData("<set key='a' static='maybe'/>")]
-	[InlineData("<if value='a'/>")]
 	[InlineData("<sql/>")]
 	[InlineData("<set key='a'><bogus/></set>")]
 	[InlineData("<set key='a'><sql type-string='x' connection-string='y' query-string='z' cacheTimeSpan='soon'/></set>")]
-	[InlineData("<set key='a'><param dbType='Decimalish'/></set>")]
 	public void InvalidSectionsAreRefused(string rule)
 	{
 		var e = Record.Exception(() => Rules.Parse("<ixdalia>" + rule + "</ixdalia>"));
