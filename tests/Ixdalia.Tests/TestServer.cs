@@ -38,15 +38,18 @@ sealed class TestServer : IDisposable
 			catch (Exception) { return; }
 			LastHeaders = (WebHeaderCollection)context.Request.Headers;
 			string coding = context.Request.Url.AbsolutePath.Trim('/');
+			var plain = Encoding.UTF8.GetBytes(Body);
 			var body = new MemoryStream();
-			using (Stream encoder = coding == "gzip" ? new GZipStream(body, CompressionMode.Compress, true)
-				: coding == "deflate" ? new DeflateStream(body, CompressionMode.Compress, true) : (Stream)new MemoryStream())
+			Stream encoder = coding == "gzip" ? (Stream)new GZipStream(body, CompressionMode.Compress, true)
+				: coding == "deflate" ? new DeflateStream(body, CompressionMode.Compress, true) : null;
+			if (encoder == null)
+				body.Write(plain, 0, plain.Length);
+			else
 			{
-				var plain = Encoding.UTF8.GetBytes(Body);
-				(coding == "gzip" || coding == "deflate" ? encoder : body).Write(plain, 0, plain.Length);
-			}
-			if (coding == "gzip" || coding == "deflate")
+				using (encoder)
+					encoder.Write(plain, 0, plain.Length);
 				context.Response.AddHeader("Content-Encoding", coding);
+			}
 			context.Response.ContentType = "text/html";
 			context.Response.ContentLength64 = body.Length;
 			context.Response.OutputStream.Write(body.ToArray(), 0, (int)body.Length);
