@@ -762,28 +762,29 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
         // separate.
         Request.Credentials=CredentialCache.DefaultCredentials;
     
-        if(chkUseProxy.Checked)
-        {
-            // The port comes from the NumericUpDown, so it is between its minimum and 16000.
-            WebProxy proxy = new WebProxy(txtProxyAddress.Text, (int)numProxyPort.Value);
-            // Local addresses are requested directly, not through the proxy.
-            proxy.BypassProxyOnLocal=true;
-
-            // Without this box checked, the proxy gets no credentials even if the fields hold
-            // values.
-            if(chkProxyAuthentication.Checked)
-            {
-                NetworkCredential credentials = new NetworkCredential(txtProxyUsername.Text, txtProxyPassword.Text, txtProxyDomain.Text);
-                proxy.Credentials=credentials;
-            } 
-            Request.Proxy = proxy;
-        }
-
+        HttpWebResponse Response = null;
         try
         {
+            if(chkUseProxy.Checked)
+            {
+                // The port comes from the NumericUpDown, so it is between its minimum and 16000.
+                WebProxy proxy = new WebProxy(txtProxyAddress.Text, (int)numProxyPort.Value);
+                // Local addresses are requested directly, not through the proxy.
+                proxy.BypassProxyOnLocal=true;
+
+                // Without this box checked, the proxy gets no credentials even if the fields hold
+                // values.
+                if(chkProxyAuthentication.Checked)
+                {
+                    NetworkCredential credentials = new NetworkCredential(txtProxyUsername.Text, txtProxyPassword.Text, txtProxyDomain.Text);
+                    proxy.Credentials=credentials;
+                } 
+                Request.Proxy = proxy;
+            }
+
             DateTime timerStart = DateTime.Now;
             // get the system response
-            HttpWebResponse Response = (HttpWebResponse)Request.GetResponse();
+            Response = (HttpWebResponse)Request.GetResponse();
 
             lblStatus.Text=Response.StatusDescription;
             nContentLength=Response.ContentLength;
@@ -869,7 +870,7 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
                     // ContentLength counts bytes on the wire, while total counts decoded bytes, so
                     // the bar only tracks progress for responses without a Content-Encoding
                     // header.
-                    if(sContentEncoding==null)
+                    if(sContentEncoding.Length==0)
                     {
                         // Grows the maximum when the response is larger than announced or guessed;
                         // setting Value above Maximum would throw.
@@ -939,8 +940,11 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
         }
         catch(Exception ex)
         {
-            // Any failure from the request, the decoding or the reading is shown here, and the
-            // controls below are still restored.
+            // Any failure from the proxy settings, the request, the decoding or the reading is
+            // shown here, and the controls below are still restored. Closing the response also
+            // closes the streams read from it.
+            if(Response!=null)
+                Response.Close();
             MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 

@@ -81,7 +81,8 @@ public class AutoCompleteComboBox : ComboBox
 			// only the default object itself ends the loop.
 			while ((value = rk.GetValue(string.Format(urlKey, count), oValue)) != oValue)
 			{
-				this.Items.Add(value);
+				if (this.Items.IndexOf(value) == -1)
+					this.Items.Add(value);
 				count++;
 			}
 		}
@@ -172,7 +173,7 @@ public class AutoCompleteComboBox : ComboBox
 			NativeMethods.SHAutoComplete(cbi.EditHandle, (IntPtr)(int)this.autoCompleteMode);
 		}
 		// Loading happens after the handle exists, so the list is loaded again if the handle is
-		// recreated.
+		// recreated; entries already in the list are not added twice.
 		LoadAutoCompleteList();
 	}
 }
@@ -212,7 +213,7 @@ internal struct ComboBoxInfo
 	public int CbSize;
 	public ScreenRect ItemRect;
 	public ScreenRect ButtonRect;
-	public IntPtr ButtonState;
+	public int ButtonState;
 	public IntPtr ComboHandle;
 	public IntPtr EditHandle;
 	public IntPtr ListHandle;

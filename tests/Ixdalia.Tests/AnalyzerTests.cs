@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -41,5 +42,41 @@ public class AnalyzerTests
 			Assert.Equal(sizes.BaseSize, speeds.BeforeSpeed);
 			Assert.Equal(sizes.HighSize, speeds.AfterSpeed);
 		}
+	}
+
+	[Fact]
+	public void AnEmptyProxyAddressIsReportedAndTheFormIsRestored()
+	{
+		using (var form = new AnalyzerForm())
+		using (var timer = new Timer { Interval = 100 })
+		{
+			var analyze = Field<Button>(form, "cmdGo");
+			Field<ComboBox>(form, "cboUrl").Text = "http://127.0.0.1/";
+			Field<CheckBox>(form, "chkUseProxy").Checked = true;
+			Field<TextBox>(form, "txtProxyAddress").Text = "";
+			string shown = null;
+			// Closes the message box that the click shows.
+			timer.Tick += (sender, e) =>
+			{
+				foreach (Form open in Application.OpenForms)
+					if (open != form) { shown = open.Text; open.Close(); break; }
+			};
+			timer.Start();
+
+			typeof(AnalyzerForm).GetMethod("cmdGo_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { analyze, EventArgs.Empty });
+
+			Assert.Equal("Error", shown);
+			Assert.True(analyze.Enabled);
+			Assert.Equal(Cursors.Default, form.Cursor);
+		}
+	}
+
+	[Fact]
+	public void ComboBoxInfoHasTheNativeLayout()
+	{
+		// COMBOBOXINFO: a DWORD, two RECTs, a DWORD, then three window handles.
+		var info = typeof(AnalyzerForm).Assembly.GetType("ComboBoxInfo");
+		Assert.Equal(40, (int)Marshal.OffsetOf(info, "ComboHandle"));
+		Assert.Equal(40 + 3 * IntPtr.Size, Marshal.SizeOf(info));
 	}
 }
