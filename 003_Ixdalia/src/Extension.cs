@@ -178,7 +178,7 @@ using Ixdalia.Web.Configuration;
 			// null and "b" give "ab".
 			switch (parts.Length) {
 				case 1:
-					lookupValue = parts[0].Resolve(context); 
+					lookupValue = parts[0].Resolve(context) + ""; 
 					break;
 				case 2:
 					lookupValue = parts[0].Resolve(context) + parts[1].Resolve(context) + ""; 

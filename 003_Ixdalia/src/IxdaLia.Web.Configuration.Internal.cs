@@ -227,7 +227,7 @@ using Ixdalia.Web.Configuration;
 				if (match.Groups["index"].Captures.Count != 0)
 				{
 					// An index segment such as "[2]" pushes the integer and calls the int Item
-					// indexer; the tracked type is left unchanged.
+					// indexer; later segments are looked up on the indexer's type.
 					generator.Emit(OpCodes.Ldc_I4, Convert.ToInt32(match.Groups["index"].Value));
 
 					Type[] pta = new Type[1];
@@ -240,6 +240,8 @@ using Ixdalia.Web.Configuration;
 
 					generator.EmitCall(OpCodes.Callvirt, methodi, null);
 
+					type = propertyi.PropertyType;
+
 					continue;
 				}
 
@@ -250,7 +252,7 @@ using Ixdalia.Web.Configuration;
 				if (match.Groups["key"].Captures.Count != 0)
 				{
 					// A key segment such as "['Host']" pushes the key and calls the string Item
-					// indexer; the tracked type is left unchanged.
+					// indexer; later segments are looked up on the indexer's type.
 					generator.Emit(OpCodes.Ldstr, match.Groups["key"].Value);
 
 					Type[] pta = new Type[1];
@@ -262,6 +264,8 @@ using Ixdalia.Web.Configuration;
 					MethodInfo methodi = propertyi.GetGetMethod();
 
 					generator.EmitCall(OpCodes.Callvirt, methodi, null);
+
+					type = propertyi.PropertyType;
 
 					continue;
 				}
@@ -352,6 +356,18 @@ using Ixdalia.Web.Configuration;
 			_matches		= new ArrayList();
 			_regexes		= new ArrayList();
 			_exceptions		= exceptions;
+		}
+
+		//
+		// a copy whose settings and matches change apart from this context's
+		//
+
+		public RuleContext Copy()
+		{
+			RuleContext copy = new RuleContext(_evaluator, new NameValueCollection(_dictionary), _context, _exceptions);
+			copy._matches = new ArrayList(_matches);
+			copy._regexes = new ArrayList(_regexes);
+			return copy;
 		}
 
 		//
@@ -650,8 +666,6 @@ using Ixdalia.Web.Configuration;
 			{
 				Type type = Type.GetType(typename, true);
 
-				MethodInfo minfo = type.GetMethod(lookupname);
-
 				//
 				// evaluate function name and parameters
 				//
@@ -661,6 +675,9 @@ using Ixdalia.Web.Configuration;
 
 				for (int i = 0; i < parameters.Length; i ++)
 					values[i] = parameters[i].Resolve(this);
+
+				// Found as InvokeMember below finds it: public or not, by its argument types.
+				MethodInfo minfo = type.GetMethod(lookupname, BindingFlags.NonPublic|BindingFlags.Public|BindingFlags.Static|BindingFlags.Instance, null, Type.GetTypeArray(values), null);
 
 				// Instance methods need a parameterless constructor, public or not.
 				if (minfo.IsStatic)

@@ -61,11 +61,15 @@ public class ConditionTests
 			<if static='true' header='X-Mode' match='(?&lt;m&gt;p\w+)'><set key='captured' capture='m'/></if>
 			<set key='frozen' static='true'><value-of header='X-Mode'/></set>
 			<set key='live'><value-of header='X-Mode'/></set>
+			<if header='X-Mode' compare='parse'><set key='taken' value='yes'/></if>
+			<if header='X-Mode' match='^r'><set key='untaken' value='yes'/></if>
+			<set key='seen' static='true'><value-of name='taken'/>,<value-of name='untaken'/></set>
 		</ixdalia>", parsing);
 
 		var settings = Rules.Evaluate(evaluator, Rules.NewContext(headers: new Dictionary<string, string> { { "X-Mode", "request" } }));
 		Assert.Equal("parse", settings["captured"]);
 		Assert.Equal("parse", settings["frozen"]);
 		Assert.Equal("request", settings["live"]);
+		Assert.Equal("yes,", settings["seen"]);
 	}
 }

@@ -66,6 +66,8 @@ public class LookupTests
 		public static string Join(string a, string b) { return a + "+" + b; }
 
 		public string Upper(string a) { return a.ToUpperInvariant(); }
+
+		public static string Answer() { return "42"; }
 	}
 
 	[Fact]
@@ -75,9 +77,11 @@ public class LookupTests
 		var settings = Rules.Run("<ixdalia>"
 			+ "<set key='static'><function type='" + type + "' name='Join'><param value='a'/><param server='REMOTE_ADDR'/></function></set>"
 			+ "<set key='instance'><function type='" + type + "' name='Upper'><param value='abc'/></function></set>"
+			+ "<set key='none'><function type='" + type + "' name='Answer'/></set>"
 			+ "</ixdalia>");
 		Assert.Equal("a+127.0.0.1", settings["static"]);
 		Assert.Equal("ABC", settings["instance"]);
+		Assert.Equal("42", settings["none"]);
 	}
 
 	[Fact]

@@ -14,6 +14,7 @@ public class ValueSourceTests
 			<set key='header' header='X-Test'/>
 			<set key='server' server='REMOTE_ADDR'/>
 			<set key='context' context=""Request.QueryString['q']""/>
+			<set key='length' context=""Request.QueryString['q'].Length""/>
 			<set key='setting' setting='greeting'/>
 			<set key='joined' value='a'><value-of name='first'/>b</set>
 		</ixdalia>", context);
@@ -22,6 +23,7 @@ public class ValueSourceTests
 		Assert.Equal("header", settings["header"]);
 		Assert.Equal("127.0.0.1", settings["server"]);
 		Assert.Equal("query", settings["context"]);
+		Assert.Equal("5", settings["length"]);
 		Assert.Equal("hello", settings["setting"]);
 		Assert.Equal("aliteralb", settings["joined"]);
 	}

@@ -212,7 +212,7 @@ namespace Ixdalia.Web.Configuration {
 				catch (ArgumentException) {
 					throw new ConfigurationException(
 						ResourceStrings.GetFormattedString("Invalid_enum_attribute", "encoding", String.Join(", ", Enum.GetNames(typeof(EncodeType)))), 
-						parentNode.Attributes[0]);
+						parentNode);
 				}
 			}
 
@@ -226,7 +226,7 @@ namespace Ixdalia.Web.Configuration {
 				catch {
 					throw new ConfigurationException(
 						ResourceStrings.GetFormattedString("Invalid_boolean_attribute", "static"),
-						parentNode.Attributes[0]);
+						parentNode);
 				}
 			}
 
@@ -394,7 +394,7 @@ namespace Ixdalia.Web.Configuration {
 			catch (ArgumentException) {
 				throw new ConfigurationException(
 					ResourceStrings.GetFormattedString("Invalid_enum_attribute", rulerTypeString, String.Join(", ", Enum.GetNames(typeof(RuleType)))), 
-					parentNode.Attributes[0]);
+					parentNode);
 			}
 
 			switch (ruleType) {
@@ -420,13 +420,12 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_enum_attribute", "encoding", String.Join(", ", Enum.GetNames(typeof(EncodeType)))),
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 
-					// This test is case-sensitive even though the rule type was parsed
-					// case-insensitively, so "Use" still needs a key or name attribute.
-					if (parentNode.Name.Equals("use"))
+					// A use rule of any case takes no key or name attribute.
+					if (ruleType == RuleType.Use)
 						keyString = "";
 					else {
 						keyString = GetOptionalAttribute(parentNode, "key");
@@ -444,7 +443,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_boolean_attribute", "static"), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 
@@ -482,7 +481,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_boolean_attribute", "static"), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 
@@ -519,21 +518,22 @@ namespace Ixdalia.Web.Configuration {
 						}
 					}
 					else {
-						childNodes = CreateDefinitions(rules, context, parentNode);
-						if (compare == null) {
+						// The body is parsed on a copy of the context, so its assignments reach
+						// the settings only through the run below.
+						childNodes = CreateDefinitions(rules, context.Copy(), parentNode);
+						if (compare == null)
 							program = new IfRule(ruleType, new PatternMatcher(pattern), fragment, childNodes);
-							// A dynamic pattern rule is also run once at parse time so the
-							// settings it sets are visible to later static rules.
-							program.Execute(context);
-						}
 						else
 							program = new IfRule(ruleType, compare, fragment, childNodes);
+						// A dynamic rule is also run once at parse time so the settings of a
+						// branch taken then are visible to later static rules.
+						program.Execute(context);
 					}
 					break;
 				case RuleType.Choose:
 				case RuleType.Otherwise:
 					RejectUnknownAttributes(parentNode);
-					childNodes = CreateDefinitions(rules, context, parentNode);
+					childNodes = CreateDefinitions(rules, context.Copy(), parentNode);
 					// Choose and Otherwise take no attributes and have no subject; only their
 					// children matter.
 					program = new IfRule(ruleType, (ValueSource)null, childNodes);
@@ -567,7 +567,7 @@ namespace Ixdalia.Web.Configuration {
 				catch (ArgumentException) {
 					throw new ConfigurationException(
 						ResourceStrings.GetFormattedString("Invalid_enum_attribute", "encoding", String.Join(", ", Enum.GetNames(typeof(EncodeType)))),
-						parentNode.Attributes[0]);
+						parentNode);
 				}
 			}
 
@@ -582,7 +582,7 @@ namespace Ixdalia.Web.Configuration {
 				catch {
 					throw new ConfigurationException(
 						ResourceStrings.GetFormattedString("Invalid_boolean_attribute", "static"),
-						parentNode.Attributes[0]);
+						parentNode);
 				}
 			}
 
@@ -629,7 +629,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_boolean_attribute", "throwError"), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 
@@ -643,7 +643,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_enum_attribute", "cacheItemPriority", String.Join(", ", Enum.GetNames(typeof(CacheItemPriority)))),
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 					else {
@@ -664,7 +664,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Config_base_unrecognized_attribute", "cacheTimeSpan"), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					} else {
 						cacheTimeSpan = TimeSpan.Zero;
@@ -672,8 +672,11 @@ namespace Ixdalia.Web.Configuration {
 
 					RejectUnknownAttributes(parentNode);
 					// Children become the query parameters, and every child must be a param
-					// element for the array conversion in CachedSqlQuery to succeed.
+					// element for the array conversion in CachedSqlQuery to succeed. Without
+					// any, only the empty-named placeholder comes back, and it is dropped.
 					ArrayList parameters = CreateFragments(rules, context, parentNode, true, true, encoding, isStatic);
+					if (parentNode["param"] == null)
+						parameters.Clear();
 					fragment = new CachedSqlQuery(encoding, database, literal, parameter, parameters, throwError, cacheTimeSpan, cacheItemPriority);
 					break;
 				case "function":
@@ -689,13 +692,15 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_boolean_attribute", "throwError"), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 
 					RejectUnknownAttributes(parentNode);
 					// Same rule as for sql: every child must be a param element.
 					parameters = CreateFragments(rules, context, parentNode, true, true, encoding, isStatic);
+					if (parentNode["param"] == null)
+						parameters.Clear();
 					fragment = new FunctionValue(encoding, name, typeString, parameters, throwError);
 					break;
 				case "value-of":
@@ -720,7 +725,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_positive_integer_attribute", "size"), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 
@@ -732,7 +737,7 @@ namespace Ixdalia.Web.Configuration {
 						catch {
 							throw new ConfigurationException(
 								ResourceStrings.GetFormattedString("Invalid_enum_attribute", "dbType", String.Join(", ", Enum.GetNames(typeof(DbType)))), 
-								parentNode.Attributes[0]);
+								parentNode);
 						}
 					}
 					else {
