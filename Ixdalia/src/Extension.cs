@@ -131,7 +131,7 @@ using Ixdalia.Web.Configuration;
 		internal TimeSpan cacheTimeSpan;
 		internal CacheItemPriority cachePriority;
 
-		internal CachedSqlQuery(EncodeType encoding, ValueSource connectionRule, ValueSource queryRule, ValueSource typeRule, global::System.Collections.ArrayList parameters, bool throwError, TimeSpan cacheTimeSpan, CacheItemPriority cachePriority): base(encoding) { 
+		internal CachedSqlQuery(EncodeType encoding, ValueSource typeRule, ValueSource connectionRule, ValueSource queryRule, global::System.Collections.ArrayList parameters, bool throwError, TimeSpan cacheTimeSpan, CacheItemPriority cachePriority): base(encoding) { 
 			this.connectionRule = connectionRule;
 			this.queryRule = queryRule;
 			this.typeRule = typeRule;
@@ -144,9 +144,9 @@ using Ixdalia.Web.Configuration;
 		internal sealed override string Resolve(RuleContext context) {
 			// The connection, query and type are each resolved per request before the lookup, so
 			// variable-based forms follow the current settings.
-			string result = context.QueryDatabase(EncodeMode, connectionRule.Resolve(context), queryRule.Resolve(context), typeRule.Resolve(context), parameters, throwError, cacheTimeSpan, cachePriority);
+			string result = context.QueryDatabase(EncodeMode, typeRule.Resolve(context), connectionRule.Resolve(context), queryRule.Resolve(context), parameters, throwError, cacheTimeSpan, cachePriority);
 			if (context.Context.Trace.IsEnabled && context.Exceptions) {
-				context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (sql:{0}) = {1}", System.Text.RegularExpressions.Regex.Replace(typeRule.Resolve(context), @"\s+", " "), result));
+				context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, String.Format("resolve (sql:{0}) = {1}", System.Text.RegularExpressions.Regex.Replace(queryRule.Resolve(context), @"\s+", " "), result));
 			}
 			return result;
 		}

@@ -551,10 +551,10 @@ namespace Ixdalia.Web.Configuration {
 		/// </summary>
 		private static ValueSource CreateFragment(RuleEvaluator rules, RuleContext context, XmlNode parentNode) {
 			string temp;
-			ValueSource database;
+			ValueSource typeRule;
 			ValueSource fragment;
-			ValueSource literal;
-			ValueSource parameter;
+			ValueSource connectionRule;
+			ValueSource queryRule;
 
 			temp = GetOptionalAttribute(parentNode, "encoding");
 			EncodeType encoding;
@@ -593,31 +593,31 @@ namespace Ixdalia.Web.Configuration {
 						// For each pair, the short attribute names a variable that is read per
 						// request, and the "-string" form is a literal; one form of each pair is
 						// required.
-						literal = new EnvironmentVariableValue(EncodeType.None, temp);
+						connectionRule = new EnvironmentVariableValue(EncodeType.None, temp);
 					}
 					else {
 						temp = GetRequiredAttribute(parentNode, "connection-string");
-						literal = new LiteralValue(EncodeType.None, temp);
+						connectionRule = new LiteralValue(EncodeType.None, temp);
 					}
 
 					temp = GetOptionalAttribute(parentNode, "query");
 					if (temp != null) {
-						parameter = new EnvironmentVariableValue(EncodeType.None, temp);
+						queryRule = new EnvironmentVariableValue(EncodeType.None, temp);
 					}
 					else {
 						temp = GetRequiredAttribute(parentNode, "query-string");
 						// Only the literal query takes the element's encoding; the connection and
 						// type never do.
-						parameter = new LiteralValue(encoding, temp);
+						queryRule = new LiteralValue(encoding, temp);
 					}
 
 					temp = GetOptionalAttribute(parentNode, "type");
 					if (temp != null) {
-						database = new EnvironmentVariableValue(EncodeType.None, temp);
+						typeRule = new EnvironmentVariableValue(EncodeType.None, temp);
 					}
 					else {
 						temp = GetRequiredAttribute(parentNode, "type-string");
-						database = new LiteralValue(EncodeType.None, temp);
+						typeRule = new LiteralValue(EncodeType.None, temp);
 					}
 
 					bool throwError = false;
@@ -677,7 +677,7 @@ namespace Ixdalia.Web.Configuration {
 					ArrayList parameters = CreateFragments(rules, context, parentNode, true, true, encoding, isStatic);
 					if (parentNode["param"] == null)
 						parameters.Clear();
-					fragment = new CachedSqlQuery(encoding, database, literal, parameter, parameters, throwError, cacheTimeSpan, cacheItemPriority);
+					fragment = new CachedSqlQuery(encoding, typeRule, connectionRule, queryRule, parameters, throwError, cacheTimeSpan, cacheItemPriority);
 					break;
 				case "function":
 					string name = GetRequiredAttribute(parentNode, "name");
