@@ -336,7 +336,7 @@ using Ixdalia.Web.Configuration;
 
 	sealed class RuleContext
 	{
-		private bool _header;
+		private bool _branchTaken;
 		private ArrayList _matches;
 		private ArrayList _regexes;
 		private HttpContext _context;
@@ -739,10 +739,10 @@ using Ixdalia.Web.Configuration;
 		// accessors
 		//
 
-		public bool Header
+		public bool BranchTaken
 		{
-			get { return _header; }
-			set { _header = value; }
+			get { return _branchTaken; }
+			set { _branchTaken = value; }
 		}
 
 		public HttpContext Context
@@ -809,9 +809,9 @@ using Ixdalia.Web.Configuration;
 		if (RootRule != null)
 		{
 			// Contexts created here always allow exceptions and tracing.
-			RuleContext symboldictionary = new RuleContext(this, dictionary, context, true);
+			RuleContext ruleContext = new RuleContext(this, dictionary, context, true);
 
-			RootRule.Execute(symboldictionary);
+			RootRule.Execute(ruleContext);
 		}
 
 		return dictionary;
@@ -913,7 +913,7 @@ using Ixdalia.Web.Configuration;
 			this.RuleKind = type;
 		}
 
-		public abstract void Execute(RuleContext dictionary);
+		public abstract void Execute(RuleContext context);
 	}
 
 #pragma warning restore 0169

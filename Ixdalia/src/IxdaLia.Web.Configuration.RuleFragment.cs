@@ -44,12 +44,12 @@ using Ixdalia.Web.Configuration;
 			this.Children = (Rule[]) functions.ToArray(typeof(Rule));
 		}
 
-		public sealed override void Execute(RuleContext dictionary)
+		public sealed override void Execute(RuleContext context)
 		{
-			// Header marks that a When branch was taken: cleared on entry, set on exit only for a
+			// BranchTaken marks that a When branch was taken: cleared on entry, set on exit only for a
 			// When rule that passed, so the parent loop stops after it and later siblings act as
 			// else branches; a failed test returns early with it false.
-			dictionary.Header = false;
+			context.BranchTaken = false;
 
 			//
 			// comparison
@@ -57,7 +57,7 @@ using Ixdalia.Web.Configuration;
 
 			if (ExpectedValue != null)
 			{
-				string actual = this.Operand.Resolve(dictionary);
+				string actual = this.Operand.Resolve(context);
 
 				if (string.Compare(ExpectedValue, actual, true, CultureInfo.InvariantCulture) == 0)
 				{
@@ -65,8 +65,8 @@ using Ixdalia.Web.Configuration;
 					// passed
 					//
 
-					if (dictionary.Context.Trace.IsEnabled && dictionary.Exceptions == true)
-						dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("compare passed [{0}]", ExpectedValue));
+					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
+						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("compare passed [{0}]", ExpectedValue));
 				}
 				else
 				{
@@ -74,8 +74,8 @@ using Ixdalia.Web.Configuration;
 					// failed
 					//
 
-					if (dictionary.Context.Trace.IsEnabled && dictionary.Exceptions == true)
-						dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("compare failed [{0}] with \"{1}\"", ExpectedValue, actual));
+					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
+						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("compare failed [{0}] with \"{1}\"", ExpectedValue, actual));
 
 					return;
 				}
@@ -87,22 +87,22 @@ using Ixdalia.Web.Configuration;
 
 			else if (LastMatch != null)
 			{
-				if (dictionary.Context.Trace.IsEnabled && dictionary.Exceptions == true)
+				if (context.Context.Trace.IsEnabled && context.Exceptions == true)
 				{
-					dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("matched [{0}]", Matcher.Pattern));
+					context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("matched [{0}]", Matcher.Pattern));
 
 					for (int i = 0; i < LastMatch.Groups.Count; ++i)
 					{
 						Group group = LastMatch.Groups[i];
 			
 						if (group.Success)
-							dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
+							context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
 					}
 				}
 
 				// A back-reference rule reuses a match already made; pushing it lets children read
 				// its captures.
-				dictionary.PushMatch(Matcher.Regex, LastMatch);
+				context.PushMatch(Matcher.Regex, LastMatch);
 			}
 
 			//
@@ -115,7 +115,7 @@ using Ixdalia.Web.Configuration;
 
 			else if (Matcher != null)
 			{
-				string value = Operand.Resolve(dictionary);
+				string value = Operand.Resolve(context);
 				// Matching is case-insensitive and single-line.
 				Match match  = Matcher.Find(value);
 
@@ -125,8 +125,8 @@ using Ixdalia.Web.Configuration;
 					// failed
 					//
 
-					if (dictionary.Context.Trace.IsEnabled && dictionary.Exceptions == true)
-						dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("nomatch [{0}] with \"{1}\"", Matcher.Pattern, value));
+					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
+						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("nomatch [{0}] with \"{1}\"", Matcher.Pattern, value));
 
 					// Returns before any push, so no pop is needed.
 					return;
@@ -137,9 +137,9 @@ using Ixdalia.Web.Configuration;
 					// passed
 					//
 
-					if (dictionary.Context.Trace.IsEnabled && dictionary.Exceptions == true)
+					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
 					{
-						dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("matched [{0}] with \"{1}\"", Matcher.Pattern, value));
+						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("matched [{0}] with \"{1}\"", Matcher.Pattern, value));
 
 						for (int i = 0; i < match.Groups.Count; ++i)
 						{
@@ -150,11 +150,11 @@ using Ixdalia.Web.Configuration;
 							Group group = match.Groups[i];
 			
 							if (group.Success)
-								dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
+								context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
 						}
 					}
 
-					dictionary.PushMatch(Matcher.Regex, match);
+					context.PushMatch(Matcher.Regex, match);
 				}
 			}
 
@@ -164,25 +164,25 @@ using Ixdalia.Web.Configuration;
 	
 			for (int i = 0; i < Children.Length; i ++)
 			{
-				Children[i].Execute(dictionary);
+				Children[i].Execute(context);
 
 				//
 				// if-else
 				//
 
-				if (dictionary.Header == true)
+				if (context.BranchTaken == true)
 					break;
 			}
 
 			// Pops only what this rule pushed above.
 			if (LastMatch != null || Matcher != null)
-				dictionary.PopMatch();
+				context.PopMatch();
 
 			//
 			// if-else
 			//
 
-			dictionary.Header = (RuleKind == RuleType.When);
+			context.BranchTaken = (RuleKind == RuleType.When);
 		}
 
 	} // class IfRule
@@ -208,11 +208,11 @@ using Ixdalia.Web.Configuration;
 			this.TargetName	= name;
 		}
 
-		public sealed override void Execute(RuleContext dictionary)
+		public sealed override void Execute(RuleContext context)
 		{
 			if (RuleKind == RuleType.Unset)
 			{
-				dictionary.RemoveValue(TargetName);
+				context.RemoveValue(TargetName);
 			}
 			else
 			{
@@ -227,27 +227,27 @@ using Ixdalia.Web.Configuration;
 				switch (Values.Length)
 				{
 					case 1:
-						value = Values[0].Resolve(dictionary);
+						value = Values[0].Resolve(context);
 						break;
 
 					case 2:
-						value = Values[0].Resolve(dictionary) + Values[1].Resolve(dictionary);
+						value = Values[0].Resolve(context) + Values[1].Resolve(context);
 						break;
 
 					case 3:
-						value = Values[0].Resolve(dictionary) + Values[1].Resolve(dictionary) + Values[2].Resolve(dictionary);
+						value = Values[0].Resolve(context) + Values[1].Resolve(context) + Values[2].Resolve(context);
 						break;
 
 					case 4:
-						value = Values[0].Resolve(dictionary) + Values[1].Resolve(dictionary) + Values[2].Resolve(dictionary) + Values[3].Resolve(dictionary);
+						value = Values[0].Resolve(context) + Values[1].Resolve(context) + Values[2].Resolve(context) + Values[3].Resolve(context);
 						break;
 
 					case 5:
-						value = Values[0].Resolve(dictionary) + Values[1].Resolve(dictionary) + Values[2].Resolve(dictionary) + Values[3].Resolve(dictionary) + Values[4].Resolve(dictionary);
+						value = Values[0].Resolve(context) + Values[1].Resolve(context) + Values[2].Resolve(context) + Values[3].Resolve(context) + Values[4].Resolve(context);
 						break;
 
 					case 6:
-						value = Values[0].Resolve(dictionary) + Values[1].Resolve(dictionary) + Values[2].Resolve(dictionary) + Values[3].Resolve(dictionary) + Values[4].Resolve(dictionary) + Values[5].Resolve(dictionary);
+						value = Values[0].Resolve(context) + Values[1].Resolve(context) + Values[2].Resolve(context) + Values[3].Resolve(context) + Values[4].Resolve(context) + Values[5].Resolve(context);
 						break;
 
 					default:
@@ -255,7 +255,7 @@ using Ixdalia.Web.Configuration;
 						StringBuilder builder = new StringBuilder();
 
 						for (int i = 0; i < Values.Length; i ++)
-							builder.Append(Values[i].Resolve(dictionary));
+							builder.Append(Values[i].Resolve(context));
 
 						value = builder.ToString();
 						break;
@@ -265,13 +265,13 @@ using Ixdalia.Web.Configuration;
 				// trace name
 				//
 
-				if (dictionary.Context.Trace.IsEnabled && dictionary.Exceptions)
+				if (context.Context.Trace.IsEnabled && context.Exceptions)
 				{
 					// The trace shows the encoded value; the real encoding is applied again inside
 					// SetValue or AddValue.
 					if (this.RuleKind == RuleType.Use)
-						dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("use \"{0}\"", dictionary.ApplyEncoding(Encoding, value)));
-					else dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("{0} [{1}] = \"{2}\"", this.RuleKind, TargetName, dictionary.ApplyEncoding(Encoding, value)));
+						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("use \"{0}\"", context.ApplyEncoding(Encoding, value)));
+					else context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("{0} [{1}] = \"{2}\"", this.RuleKind, TargetName, context.ApplyEncoding(Encoding, value)));
 				}
 
 				//
@@ -282,12 +282,12 @@ using Ixdalia.Web.Configuration;
 				{
 					// Add appends to any existing values for the name; Set and Use replace them.
 					case RuleType.Add:
-						dictionary.AddValue(Encoding, TargetName, value);
+						context.AddValue(Encoding, TargetName, value);
 						break;
 
 					case RuleType.Set:
 					case RuleType.Use:
-						dictionary.SetValue(Encoding, TargetName, value);
+						context.SetValue(Encoding, TargetName, value);
 						break;
 				}
 			}
@@ -308,7 +308,7 @@ using Ixdalia.Web.Configuration;
 			this.EncodeMode = encode;
 		}
 
-		internal abstract string Resolve(RuleContext dictionary);
+		internal abstract string Resolve(RuleContext context);
 
 		public EncodeType DataType
 		{
@@ -330,15 +330,15 @@ using Ixdalia.Web.Configuration;
 			this.CaptureName	= variable;
 		}
 
-		internal sealed override string Resolve(RuleContext dictionary)
+		internal sealed override string Resolve(RuleContext context)
 		{
-			string result = dictionary.GetCapturedValue(EncodeMode, CaptureName);
+			string result = context.GetCapturedValue(EncodeMode, CaptureName);
 
 			// Traces only when the context also allows exceptions.
-			if (dictionary.Context.Trace.IsEnabled)
+			if (context.Context.Trace.IsEnabled)
 			{
-				if (dictionary.Exceptions)
-					dictionary.Context.Trace.Write("Ixdalia.ASPConfiguration", string.Format("resolve (capture:{0}) = \"{1}\"", this.CaptureName, result));
+				if (context.Exceptions)
+					context.Context.Trace.Write("Ixdalia.ASPConfiguration", string.Format("resolve (capture:{0}) = \"{1}\"", this.CaptureName, result));
 			}
 
 			return result;
@@ -360,16 +360,16 @@ using Ixdalia.Web.Configuration;
 			this.ContextKey	= variable;
 		}
 
-		internal sealed override string Resolve(RuleContext dictionary)
+		internal sealed override string Resolve(RuleContext context)
 		{
 			// The path must already be registered with the property compiler, otherwise the value
 			// is empty.
-			string result = dictionary.GetPropertyValue(EncodeMode, ContextKey);
+			string result = context.GetPropertyValue(EncodeMode, ContextKey);
 
-			if (dictionary.Context.Trace.IsEnabled == true)
+			if (context.Context.Trace.IsEnabled == true)
 			{
-				if (dictionary.Exceptions == true)
-					dictionary.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("resolve (context:{0}) = \"{1}\"", this.ContextKey, result));
+				if (context.Exceptions == true)
+					context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("resolve (context:{0}) = \"{1}\"", this.ContextKey, result));
 			}
 
 			return result;
