@@ -211,7 +211,7 @@ using Ixdalia.Web.Configuration;
 			get { return parameterName; }
 		}
 
-		internal new System.Data.DbType DataType {
+		internal System.Data.DbType DataType {
 			get { return dataType; }
 		}
 

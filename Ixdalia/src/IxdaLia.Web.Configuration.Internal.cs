@@ -877,23 +877,23 @@ using Ixdalia.Web.Configuration;
 
 		public static string GetFormattedString(string name, string value)
 		{
-			string x = Lookup(name);
+			string format = Lookup(name);
 
 			// A missing resource yields null instead of being formatted.
-			if (x == null)
+			if (format == null)
 				return null;
 
-			return string.Format(x, value);
+			return string.Format(format, value);
 		}
 
 		public static string GetFormattedString(string name, string value1, string value2)
 		{
-			string x = Lookup(name);
+			string format = Lookup(name);
 
-			if (x == null)
+			if (format == null)
 				return null;
 
-			return string.Format(x, value1, value2);
+			return string.Format(format, value1, value2);
 		}
 
 	} // class ResourceStrings

@@ -22,26 +22,26 @@ using Ixdalia.Web.Configuration;
 		public Rule[]				Children;
 		public Match				LastMatch;
 
-		public IfRule(RuleType type, string comparison, ValueSource subject, ArrayList functions) : this(type, subject, functions)
+		public IfRule(RuleType type, string comparison, ValueSource subject, ArrayList children) : this(type, subject, children)
 		{
 			this.ExpectedValue = comparison;
 		}
 
-		public IfRule(RuleType type, PatternMatcher regex, Match match, ArrayList functions) : this(type, regex, (ValueSource) null, functions)
+		public IfRule(RuleType type, PatternMatcher matcher, Match match, ArrayList children) : this(type, matcher, (ValueSource) null, children)
 		{
 			this.LastMatch = match;
 		}
 
-		public IfRule(RuleType type, PatternMatcher regex, ValueSource subject, ArrayList functions) : this(type, subject, functions)
+		public IfRule(RuleType type, PatternMatcher matcher, ValueSource subject, ArrayList children) : this(type, subject, children)
 		{
-			this.Matcher = regex;
+			this.Matcher = matcher;
 		}
 
-		public IfRule(RuleType type, ValueSource subject, ArrayList functions) : base(type)
+		public IfRule(RuleType type, ValueSource subject, ArrayList children) : base(type)
 		{
 			this.Operand = subject;
 
-			this.Children = (Rule[]) functions.ToArray(typeof(Rule));
+			this.Children = (Rule[]) children.ToArray(typeof(Rule));
 		}
 
 		public sealed override void Execute(RuleContext context)
@@ -309,11 +309,6 @@ using Ixdalia.Web.Configuration;
 		}
 
 		internal abstract string Resolve(RuleContext context);
-
-		public EncodeType DataType
-		{
-			get { return EncodeMode; }
-		}
 
 	} // class ValueSource
 

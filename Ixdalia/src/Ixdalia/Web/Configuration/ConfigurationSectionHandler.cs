@@ -244,7 +244,7 @@ namespace Ixdalia.Web.Configuration {
 				// When static, the variable is read once now and frozen as a literal, so later
 				// changes to that variable are not seen per request.
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -253,7 +253,7 @@ namespace Ixdalia.Web.Configuration {
 			if (attribute != null) {
 				fragment = new EnvironmentVariableValue(encoding, attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -262,7 +262,7 @@ namespace Ixdalia.Web.Configuration {
 			if (attribute != null) {
 				fragment = new EnvironmentVariableValue(encoding, attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -271,7 +271,7 @@ namespace Ixdalia.Web.Configuration {
 			if (attribute != null) {
 				fragment = new HeaderValue(encoding, attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -282,7 +282,7 @@ namespace Ixdalia.Web.Configuration {
 				// The context expression is registered while parsing so it can be evaluated later.
 				DynamicPropertyCompiler.Register(attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -291,7 +291,7 @@ namespace Ixdalia.Web.Configuration {
 			if (attribute != null) {
 				fragment = new AppSettingValue(encoding, attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -300,7 +300,7 @@ namespace Ixdalia.Web.Configuration {
 			if (attribute != null) {
 				fragment = new CaptureValueSource(encoding, attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -309,7 +309,7 @@ namespace Ixdalia.Web.Configuration {
 			if (attribute != null) {
 				fragment = new ServerVariableValue(encoding, attribute);
 				if (isStatic)
-					fragment = new LiteralValue(fragment.DataType, fragment.Resolve(context));
+					fragment = new LiteralValue(fragment.EncodeMode, fragment.Resolve(context));
 				list.Add(fragment);
 			}
 
@@ -379,7 +379,7 @@ namespace Ixdalia.Web.Configuration {
 			ValueSource fragment;
 			Rule program;
 
-			string rulerTypeString = parentNode.Name;
+			string ruleTypeString = parentNode.Name;
 			string temp;
 
 			string pattern = String.Empty;
@@ -389,11 +389,11 @@ namespace Ixdalia.Web.Configuration {
 			RuleType ruleType;
 
 			try {
-				ruleType = (RuleType)Enum.Parse(typeof(RuleType), rulerTypeString, true);
+				ruleType = (RuleType)Enum.Parse(typeof(RuleType), ruleTypeString, true);
 			}
 			catch (ArgumentException) {
 				throw new ConfigurationException(
-					ResourceStrings.GetFormattedString("Invalid_enum_attribute", rulerTypeString, String.Join(", ", Enum.GetNames(typeof(RuleType)))), 
+					ResourceStrings.GetFormattedString("Invalid_enum_attribute", ruleTypeString, String.Join(", ", Enum.GetNames(typeof(RuleType)))), 
 					parentNode);
 			}
 
