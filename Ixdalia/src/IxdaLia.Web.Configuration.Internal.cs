@@ -825,7 +825,7 @@ using Ixdalia.Web.Configuration;
 		// Interlocked keeps the numbered names unique across threads.
 		int seed = Interlocked.Increment(ref _contextCounter);
 
-		Name = "Ixdalia.Web.Configuration.Evaluator" + seed.ToString() + " ";
+		Name = _traceinfo + seed.ToString() + " ";
 
 		if (evaluator != null)
 		{

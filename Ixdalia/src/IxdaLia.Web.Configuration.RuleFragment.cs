@@ -66,7 +66,7 @@ using Ixdalia.Web.Configuration;
 					//
 
 					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
-						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("compare passed [{0}]", ExpectedValue));
+						context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("compare passed [{0}]", ExpectedValue));
 				}
 				else
 				{
@@ -75,7 +75,7 @@ using Ixdalia.Web.Configuration;
 					//
 
 					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
-						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("compare failed [{0}] with \"{1}\"", ExpectedValue, actual));
+						context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("compare failed [{0}] with \"{1}\"", ExpectedValue, actual));
 
 					return;
 				}
@@ -89,14 +89,14 @@ using Ixdalia.Web.Configuration;
 			{
 				if (context.Context.Trace.IsEnabled && context.Exceptions == true)
 				{
-					context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("matched [{0}]", Matcher.Pattern));
+					context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("matched [{0}]", Matcher.Pattern));
 
 					for (int i = 0; i < LastMatch.Groups.Count; ++i)
 					{
 						Group group = LastMatch.Groups[i];
 			
 						if (group.Success)
-							context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
+							context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
 					}
 				}
 
@@ -126,7 +126,7 @@ using Ixdalia.Web.Configuration;
 					//
 
 					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
-						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("nomatch [{0}] with \"{1}\"", Matcher.Pattern, value));
+						context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("nomatch [{0}] with \"{1}\"", Matcher.Pattern, value));
 
 					// Returns before any push, so no pop is needed.
 					return;
@@ -139,7 +139,7 @@ using Ixdalia.Web.Configuration;
 
 					if (context.Context.Trace.IsEnabled && context.Exceptions == true)
 					{
-						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("matched [{0}] with \"{1}\"", Matcher.Pattern, value));
+						context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("matched [{0}] with \"{1}\"", Matcher.Pattern, value));
 
 						for (int i = 0; i < match.Groups.Count; ++i)
 						{
@@ -150,7 +150,7 @@ using Ixdalia.Web.Configuration;
 							Group group = match.Groups[i];
 			
 							if (group.Success)
-								context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
+								context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("captured [{0}] = \"{1}\"", Matcher.Regex.GroupNameFromNumber(i), group.Value));
 						}
 					}
 
@@ -270,8 +270,8 @@ using Ixdalia.Web.Configuration;
 					// The trace shows the encoded value; the real encoding is applied again inside
 					// SetValue or AddValue.
 					if (this.RuleKind == RuleType.Use)
-						context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("use \"{0}\"", context.ApplyEncoding(Encoding, value)));
-					else context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("{0} [{1}] = \"{2}\"", this.RuleKind, TargetName, context.ApplyEncoding(Encoding, value)));
+						context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("use \"{0}\"", context.ApplyEncoding(Encoding, value)));
+					else context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("{0} [{1}] = \"{2}\"", this.RuleKind, TargetName, context.ApplyEncoding(Encoding, value)));
 				}
 
 				//
@@ -364,7 +364,7 @@ using Ixdalia.Web.Configuration;
 			if (context.Context.Trace.IsEnabled == true)
 			{
 				if (context.Exceptions == true)
-					context.Context.Trace.Write("IxdaLia.ASPConfiguration", string.Format("resolve (context:{0}) = \"{1}\"", this.ContextKey, result));
+					context.Context.Trace.Write(ConfigurationSectionHandler.traceCategory, string.Format("resolve (context:{0}) = \"{1}\"", this.ContextKey, result));
 			}
 
 			return result;
