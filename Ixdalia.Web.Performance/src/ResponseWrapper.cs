@@ -11,46 +11,46 @@ namespace Ixdalia.Web.Performance
 	/// </summary>
 	public sealed class ResponseWrapper : System.Net.WebResponse
 	{
-		System.Net.WebResponse _;
+		System.Net.WebResponse wrapped;
 
 		public ResponseWrapper(System.Net.WebResponse next)
 		{
-			_ = next;
+			wrapped = next;
 		}
 		#region Overriden methods of WebResponse class
 		public override long ContentLength
 		{
-			get { return _.ContentLength; }
-			set { _.ContentLength = value; }
+			get { return wrapped.ContentLength; }
+			set { wrapped.ContentLength = value; }
 		}
 		public override string ContentType
 		{
-			get { return _.ContentType; }
-			set { _.ContentType = value; }
+			get { return wrapped.ContentType; }
+			set { wrapped.ContentType = value; }
 		}
 		public override Uri ResponseUri
 		{
-			get { return _.ResponseUri; }
+			get { return wrapped.ResponseUri; }
 		}
 		public override WebHeaderCollection Headers
 		{
-			get { return _.Headers; }
+			get { return wrapped.Headers; }
 		}
 		public override void Close()
 		{
-			_.Close();
+			wrapped.Close();
 		}
 		public override Stream GetResponseStream()
 		{
 			// HTTP's "deflate" is read as raw deflate data, as the analyzer does.
-			switch ((_.Headers["Content-Encoding"] + "").ToLowerInvariant())
+			switch ((wrapped.Headers["Content-Encoding"] + "").ToLowerInvariant())
 			{
 				case "gzip":
-					return new GzipDecodeStream(_.GetResponseStream());
+					return new GzipDecodeStream(wrapped.GetResponseStream());
 				case "deflate":
-					return new DeflateDecodeStream(_.GetResponseStream(), new DeflateOptions(true));
+					return new DeflateDecodeStream(wrapped.GetResponseStream(), new DeflateOptions(true));
 				default:
-					return _.GetResponseStream();
+					return wrapped.GetResponseStream();
 			}
 		}
 		#endregion
