@@ -769,25 +769,25 @@ namespace Ixdalia.Web.Configuration {
 	    internal static string GetOptionalAttribute(XmlNode node, string attribute) {
 	        // Removing, not just reading, is what allows RejectUnknownAttributes to spot
 	        // leftovers, and it also means a second read of the same name returns null.
-	        XmlNode iAttr = node.Attributes.RemoveNamedItem(attribute);
+	        XmlNode attributeNode = node.Attributes.RemoveNamedItem(attribute);
 
-	        if (iAttr != null)
-	            return iAttr.Value;
+	        if (attributeNode != null)
+	            return attributeNode.Value;
 
 	        return null;
 		}
 
 	    internal static string GetRequiredAttribute(XmlNode node, string attribute) {
-	        XmlNode iAttr = node.Attributes.RemoveNamedItem(attribute);
+	        XmlNode attributeNode = node.Attributes.RemoveNamedItem(attribute);
 
-	        if (iAttr == null)
+	        if (attributeNode == null)
 	            throw new ConfigurationException(ResourceStrings.GetFormattedString("Config_base_required_attribute_missing", attribute), node);
 
 	        // A present but empty required attribute is rejected just like a missing one.
-	        if (iAttr.Value.Length == 0)
+	        if (attributeNode.Value.Length == 0)
 	            throw new ConfigurationException(ResourceStrings.GetFormattedString("Config_base_required_attribute_empty", attribute), node);
 
-	        return iAttr.Value;
+	        return attributeNode.Value;
 	    }
 
         #endregion
