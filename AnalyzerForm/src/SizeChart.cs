@@ -14,9 +14,9 @@ public class SizeChart : System.Windows.Forms.UserControl
 	private System.ComponentModel.Container components = null;
 
 	private long totalFileSize = 0;
-	private long intelligentCompressionSize = 0;
-	private long selectiveCompressionSize = 0;
-	private long ndcCompressionSize = 0;
+	private long lowCompressionSize = 0;
+	private long normalCompressionSize = 0;
+	private long highCompressionSize = 0;
 
 	public SizeChart()
 	{
@@ -61,9 +61,9 @@ public class SizeChart : System.Windows.Forms.UserControl
 		System.Drawing.Graphics g = e.Graphics;
 
 		System.Drawing.SolidBrush totalSizeBrush = new SolidBrush(Color.Red);
-		System.Drawing.SolidBrush intelligentCompressionBrush = new SolidBrush(Color.Blue);
-		System.Drawing.SolidBrush selectiveCompressionBrush = new SolidBrush(Color.Orange);
-		System.Drawing.SolidBrush ndcCompressionBrush = new SolidBrush(Color.Green);
+		System.Drawing.SolidBrush lowCompressionBrush = new SolidBrush(Color.Blue);
+		System.Drawing.SolidBrush normalCompressionBrush = new SolidBrush(Color.Orange);
+		System.Drawing.SolidBrush highCompressionBrush = new SolidBrush(Color.Green);
 		System.Drawing.SolidBrush backgroundBrush = new SolidBrush(Color.White);
 		System.Drawing.SolidBrush foreBrush = new SolidBrush(Color.Black);
 		System.Drawing.SolidBrush scaleBehindBrush = new SolidBrush(Color.WhiteSmoke);
@@ -104,41 +104,41 @@ public class SizeChart : System.Windows.Forms.UserControl
 
 		// Nothing but the headings and grid is drawn until NormalSize is positive. BaseSize should
 		// be set first, since every ratio below divides by it.
-		if(selectiveCompressionSize > 0)
+		if(normalCompressionSize > 0)
 		{
 			// Each ratio is compressed size over base size. For example 25,000 of 100,000 gives
 			// 0.25.
-			double tPercent = (double)intelligentCompressionSize/(double)totalFileSize;
-			double sPercent = (double)selectiveCompressionSize/(double)totalFileSize;
-			double nPercent = (double)ndcCompressionSize/(double)totalFileSize;
+			double lowPercent = (double)lowCompressionSize/(double)totalFileSize;
+			double normalPercent = (double)normalCompressionSize/(double)totalFileSize;
+			double highPercent = (double)highCompressionSize/(double)totalFileSize;
 
 			// Bars scale to a 260 pixel column. A ratio of 0.25 gives a 65 pixel bar, which is
 			// drawn from y 220 down to the shared baseline at 285.
-			int tHeight = Convert.ToInt32(tPercent*260);
-			int sHeight = Convert.ToInt32(sPercent*260);
-			int nHeight = Convert.ToInt32(nPercent*260);
+			int lowHeight = Convert.ToInt32(lowPercent*260);
+			int normalHeight = Convert.ToInt32(normalPercent*260);
+			int highHeight = Convert.ToInt32(highPercent*260);
 
 			// The base bar is always full height because it is the reference for the other three.
 			g.FillRectangle(totalSizeBrush, 20, 25, 40, 260);
-			g.FillRectangle(intelligentCompressionBrush, 95, 25+(260-tHeight), 40, tHeight);
-			g.FillRectangle(selectiveCompressionBrush, 170, 25+(260-sHeight), 40, sHeight);
-			g.FillRectangle(ndcCompressionBrush, 245, 25+(260-nHeight), 40, nHeight);
+			g.FillRectangle(lowCompressionBrush, 95, 25+(260-lowHeight), 40, lowHeight);
+			g.FillRectangle(normalCompressionBrush, 170, 25+(260-normalHeight), 40, normalHeight);
+			g.FillRectangle(highCompressionBrush, 245, 25+(260-highHeight), 40, highHeight);
 
 			g.DrawString(totalFileSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(20, 299, 40, 15), rightOrderFormat);
-			g.DrawString(intelligentCompressionSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(95, 299, 40, 15), rightOrderFormat);
-			g.DrawString(selectiveCompressionSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(170, 299, 40, 15), rightOrderFormat);
-			g.DrawString(ndcCompressionSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(245, 299, 40, 15), rightOrderFormat);
+			g.DrawString(lowCompressionSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(95, 299, 40, 15), rightOrderFormat);
+			g.DrawString(normalCompressionSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(170, 299, 40, 15), rightOrderFormat);
+			g.DrawString(highCompressionSize.ToString("N0"), Font, foreBrush, new System.Drawing.Rectangle(245, 299, 40, 15), rightOrderFormat);
 
 			// Saving is the share removed. With 0.25 this is 75.0%.
-			g.DrawString((1-tPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(95, 319, 40, 15), rightOrderFormat);
-			g.DrawString((1-sPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(170, 319, 40, 15), rightOrderFormat);
-			g.DrawString((1-nPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(245, 319, 40, 15), rightOrderFormat);
+			g.DrawString((1-lowPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(95, 319, 40, 15), rightOrderFormat);
+			g.DrawString((1-normalPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(170, 319, 40, 15), rightOrderFormat);
+			g.DrawString((1-highPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(245, 319, 40, 15), rightOrderFormat);
 
 			// Speedup is the removed share over the remaining share, that is base over compressed
 			// minus one. With 0.25 this is 300.0%.
-			g.DrawString(((1-tPercent)/tPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(95, 339, 40, 15), rightOrderFormat);
-			g.DrawString(((1-sPercent)/sPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(170, 339, 40, 15), rightOrderFormat);
-			g.DrawString(((1-nPercent)/nPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(245, 339, 40, 15), rightOrderFormat);
+			g.DrawString(((1-lowPercent)/lowPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(95, 339, 40, 15), rightOrderFormat);
+			g.DrawString(((1-normalPercent)/normalPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(170, 339, 40, 15), rightOrderFormat);
+			g.DrawString(((1-highPercent)/highPercent).ToString("P1"), Font, foreBrush, new System.Drawing.Rectangle(245, 339, 40, 15), rightOrderFormat);
 		}
 	}
 
@@ -162,11 +162,11 @@ public class SizeChart : System.Windows.Forms.UserControl
 	{
 		get
 		{
-			return intelligentCompressionSize;
+			return lowCompressionSize;
 		}
 		set
 		{
-			intelligentCompressionSize = value;
+			lowCompressionSize = value;
 			Refresh();
 		}
 	}
@@ -175,11 +175,11 @@ public class SizeChart : System.Windows.Forms.UserControl
 	{
 		get
 		{
-			return selectiveCompressionSize;
+			return normalCompressionSize;
 		}
 		set
 		{
-			selectiveCompressionSize = value;
+			normalCompressionSize = value;
 			Refresh();
 		}
 	}
@@ -188,11 +188,11 @@ public class SizeChart : System.Windows.Forms.UserControl
 	{
 		get
 		{
-			return ndcCompressionSize;
+			return highCompressionSize;
 		}
 		set
 		{
-			ndcCompressionSize = value;
+			highCompressionSize = value;
 			Refresh();
 		}
 	}
