@@ -782,7 +782,6 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
                 Request.Proxy = proxy;
             }
 
-            DateTime timerStart = DateTime.Now;
             // get the system response
             Response = (HttpWebResponse)Request.GetResponse();
 
@@ -797,7 +796,7 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
                 progress.Maximum=250000;
             
             string sContentEncoding = Response.GetResponseHeader("Content-Encoding");
-            string sPowerdBy = Response.GetResponseHeader("X-Powered-By");
+            string sPoweredBy = Response.GetResponseHeader("X-Powered-By");
 
             if(sContentEncoding!=null)
             {
@@ -805,7 +804,7 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
                 {
                     lblStatus2.Text=sContentEncoding + " compressed";
 
-                    if(sPowerdBy!=null && sPowerdBy.StartsWith("IxdaLia-ASPAccelerator"))
+                    if(sPoweredBy!=null && sPoweredBy.StartsWith("IxdaLia-ASPAccelerator"))
                         lblStatus2.Text=lblStatus2.Text + " by ASPAccelerator.NET !";
                 }        
             }
@@ -820,12 +819,12 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
             Application.DoEvents();
 
             // Analysis streams
-            ICompressionMeter rawBytes = new CompressionMeterStream(new NullStream(), Level.low);
+            ICompressionMeter lowMeter = new CompressionMeterStream(new NullStream(), Level.low);
             // Each meter writes to a NullStream, so the compressed bytes are discarded and only
             // the resulting Size is kept. All three get the same decoded bytes, at Low, Normal and
             // High.
-            ICompressionMeter chopBytes = new CompressionMeterStream(new NullStream(), Level.normal);
-            ICompressionMeter outBytes = new CompressionMeterStream(new NullStream(), Level.high);
+            ICompressionMeter normalMeter = new CompressionMeterStream(new NullStream(), Level.normal);
+            ICompressionMeter highMeter = new CompressionMeterStream(new NullStream(), Level.high);
             
             // One buffer size serves both the BufferedStream and each Read call below.
             byte [] buffer = new byte[4092];
@@ -848,10 +847,8 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
                     break;
             }
 
-            Stream out2;
-
-			out2 = new MemoryStream();
-			Stream output = new DecompressingStream(decodingStream, out2, DecompressingStream.DecompressionMode.Decompress);
+            Stream decoded = new MemoryStream();
+			Stream output = new DecompressingStream(decodingStream, decoded, DecompressingStream.DecompressionMode.Decompress);
 			int bytesRead = 0;
 			long total = 0;
 
@@ -861,9 +858,9 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
                 bytesRead = output.Read(buffer,0,buffer.Length);
                 if(bytesRead>0)
                 {							
-                    ((Stream)rawBytes).Write(buffer, 0, bytesRead);
-                    ((Stream)chopBytes).Write(buffer, 0, bytesRead);
-                    ((Stream)outBytes).Write(buffer, 0, bytesRead);
+                    ((Stream)lowMeter).Write(buffer, 0, bytesRead);
+                    ((Stream)normalMeter).Write(buffer, 0, bytesRead);
+                    ((Stream)highMeter).Write(buffer, 0, bytesRead);
 
                     total+=bytesRead;
 
@@ -904,20 +901,20 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
             Response.Close();
             Response=null;
 
-            ((Stream)rawBytes).Close();
-            ((Stream)chopBytes).Close();
-            ((Stream)outBytes).Close();
+            ((Stream)lowMeter).Close();
+            ((Stream)normalMeter).Close();
+            ((Stream)highMeter).Close();
 
             // load the ouput becaue we don't want to process a stream
-            out2.Position=0;
+            decoded.Position=0;
             // true lets the reader pick the encoding from a byte order mark, falling back to UTF-8
             // when there is none.
-            StreamReader sr = new StreamReader(out2, true);
+            StreamReader sr = new StreamReader(decoded, true);
             txtContent.Text=sr.ReadToEnd();
             sr.Close();
             sr=null;
-            out2.Close();
-            out2=null;
+            decoded.Close();
+            decoded=null;
 
             Application.DoEvents();
 
@@ -925,17 +922,17 @@ Microsoft.Win32.RegistryKey RegKey =  Microsoft.Win32.Registry.CurrentUser.OpenS
             sizeAnalysis1.BaseSize=total;
             // LowSize, NormalSize and HighSize are only meaningful after the meter streams have
             // been closed above.
-            sizeAnalysis1.LowSize=rawBytes.Size;
-            sizeAnalysis1.NormalSize=chopBytes.Size;
-            sizeAnalysis1.HighSize=outBytes.Size;
+            sizeAnalysis1.LowSize=lowMeter.Size;
+            sizeAnalysis1.NormalSize=normalMeter.Size;
+            sizeAnalysis1.HighSize=highMeter.Size;
 
             // The speed chart compares the decoded size with the High-level compressed size.
             speedAnalysis1.BeforeSpeed=total;
-            speedAnalysis1.AfterSpeed=outBytes.Size;
+            speedAnalysis1.AfterSpeed=highMeter.Size;
 			
-            rawBytes=null;
-            chopBytes=null;
-            outBytes=null;
+            lowMeter=null;
+            normalMeter=null;
+            highMeter=null;
 
         }
         catch(Exception ex)
